@@ -6,6 +6,7 @@ using System.IO.IsolatedStorage;
 using System.Resources;
 using System.Windows.Forms;
 using System.Xml;
+using me_tabbed;
 
 /// <summary>
 /// Holds the application-wide state shared by the windows: main form, language, theme, settings

@@ -24,7 +24,7 @@ public static class NpoiExtensions
                 case CellType.Numeric:
                     if (DateUtil.IsCellDateFormatted(cell))
                     {
-                        DateTime date = cell.DateCellValue;
+                        DateTime date = cell.DateCellValue.Value;
                         ICellStyle cellStyle = cell.CellStyle;
                         // Excel uses lowercase m for month whereas .Net uses uppercase
                         string format = cellStyle.GetDataFormatString().Replace('m', 'M');

@@ -301,7 +301,7 @@ namespace me_tabbed
     {
       // Scales the labels when the form loads. This has to run after InitializeComponent has
       // created them.
-      me_tabbed.cglobal.mglobal.SizeLabels(this, false);
+      cglobal.mglobal.SizeLabels(this, false);
     }
 
     private void checkBox1_CheckedChanged(object sender, EventArgs e)
