@@ -528,6 +528,11 @@ namespace me_tabbed
     public int ProcessFile()
     {
       List<string[]> maps = GetMappings();
+      // The date entered is stamped once, so every record of a run carries the same one. UNIMARC's
+      // 100 $a takes it as yyyyMMdd, then the 28 characters of the body.
+      string sDatedLine = b_unimarc
+        ? "=100  \\\\$a" + DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + con_008
+        : "=008  " + DateTime.Now.ToString("yyMMdd", CultureInfo.InvariantCulture) + con_008;
       int count = 0;
       using (StreamWriter writer = new StreamWriter(gDest, false, mglobal.gEncoding))
       {
@@ -537,25 +542,17 @@ namespace me_tabbed
           {
             continue;
           }
-          WriteRecord(writer, values, maps);
+          WriteRecord(writer, sDatedLine, values, maps);
           count++;
         }
       }
       return count;
     }
 
-    private void WriteRecord(StreamWriter writer, string[] values, List<string[]> maps)
+    private void WriteRecord(StreamWriter writer, string sDatedLine, string[] values, List<string[]> maps)
     {
       writer.WriteLine("=" + LDR);
-      if (b_unimarc)
-      {
-        // UNIMARC's 100 $a: the date entered as yyyyMMdd, then the 28 characters of the body.
-        writer.WriteLine("=100  \\\\$a" + DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + con_008);
-      }
-      else
-      {
-        writer.WriteLine("=008  " + DateTime.Now.ToString("yyMMdd", CultureInfo.InvariantCulture) + con_008);
-      }
+      writer.WriteLine(sDatedLine);
 
       // Mappings with the same tag and indicators share one field, placed where the first of them
       // stands; control fields (001 to 009) carry the bare value, one field each.
@@ -566,9 +563,9 @@ namespace me_tabbed
         int index = int.Parse(map[0]) - 1;
         string sValue = (index >= 0 && index < values.Length) ? values[index].Trim() : "";
         string tag = map[1];
-        bool control = tag.Length == 3 && tag.StartsWith("00") && tag[2] >= '1' && tag[2] <= '9';
-        string head = "=" + tag + "  " + (control ? "" : map[2].PadRight(2).Replace(' ', '\\'));
-        int pos = control ? -1 : heads.IndexOf(head);
+        bool bControl = tag.Length == 3 && tag.StartsWith("00") && tag[2] >= '1' && tag[2] <= '9';
+        string head = "=" + tag + "  " + (bControl ? "" : map[2].PadRight(2).Replace(' ', '\\'));
+        int pos = bControl ? -1 : heads.IndexOf(head);
         if (pos < 0)
         {
           heads.Add(head);
@@ -577,7 +574,7 @@ namespace me_tabbed
         }
         if (sValue.Length > 0)
         {
-          bodies[pos].Append((control ? "" : "$" + map[3]) + sValue);
+          bodies[pos].Append((bControl ? "" : "$" + map[3]) + sValue);
         }
       }
 
