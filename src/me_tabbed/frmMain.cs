@@ -635,6 +635,10 @@ namespace me_tabbed
     {
       ExcelDb db = new ExcelDb();
       db.ExcelConnect(gSource);
+      // ExcelRead's own lookup keeps only worksheet names (ending in "$"), so name the
+      // database's first user table; the "TABLE" restriction leaves out the system tables.
+      db.SheetName = db.ExcelConnection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables,
+        new object[] { null, null, null, "TABLE" }).Rows[0]["TABLE_NAME"].ToString();
       OleDbDataReader reader = db.ExcelRead();
       try
       {
