@@ -35,7 +35,7 @@ class CustomProfessionalRenderer : ToolStripSystemRenderer
             {
                 cForeColor = ColorTranslator.FromHtml(((Hashtable)(cglobal.Theme_Settings.overrides["menus"]))["font_color"].ToString());
             }
-            else
+            else if (cglobal.Theme_Settings.global != null && cglobal.Theme_Settings.global.ContainsKey("font_color"))
             {
                 cForeColor = ColorTranslator.FromHtml(cglobal.Theme_Settings.global["font_color"].ToString());
             }
@@ -44,7 +44,7 @@ class CustomProfessionalRenderer : ToolStripSystemRenderer
             {
                 cBackColor = ColorTranslator.FromHtml(((Hashtable)(cglobal.Theme_Settings.overrides["menus"]))["background_color"].ToString());
             }
-            else
+            else if (cglobal.Theme_Settings.global != null && cglobal.Theme_Settings.global.ContainsKey("background_color"))
             {
                 cBackColor = ColorTranslator.FromHtml(cglobal.Theme_Settings.global["background_color"].ToString());
             }
@@ -52,11 +52,13 @@ class CustomProfessionalRenderer : ToolStripSystemRenderer
         else
         {
             // Reached when overrides exist but have no "menus" entry, so both colours come from
-            // the global theme.
-            if ((!(cglobal.Theme_Settings.overrides == null)))
+            // the global theme, each one it has.
+            if ((!(cglobal.Theme_Settings.overrides == null)) && cglobal.Theme_Settings.global != null)
             {
-                cForeColor = ColorTranslator.FromHtml(cglobal.Theme_Settings.global["font_color"].ToString());
-                cBackColor = ColorTranslator.FromHtml(cglobal.Theme_Settings.global["background_color"].ToString());
+                if (cglobal.Theme_Settings.global.ContainsKey("font_color"))
+                    cForeColor = ColorTranslator.FromHtml(cglobal.Theme_Settings.global["font_color"].ToString());
+                if (cglobal.Theme_Settings.global.ContainsKey("background_color"))
+                    cBackColor = ColorTranslator.FromHtml(cglobal.Theme_Settings.global["background_color"].ToString());
             }
         }
     }

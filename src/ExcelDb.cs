@@ -78,8 +78,10 @@ public class ExcelDb
             {
                 string sTable = dTables.Rows[i]["TABLE_NAME"].ToString();
 
-                //returns all of the sheets AND the printer settings
-                if (sTable.EndsWith("$"))
+                //returns all of the sheets AND the printer settings; a database's own tables
+                //(type TABLE, which leaves out its system tables) have no "$"
+                if (sTable.EndsWith("$") || (!pfilename.ToLower().EndsWith(".xls") && !pfilename.ToLower().EndsWith(".xlsx") &&
+                    dTables.Rows[i]["TABLE_TYPE"].ToString() == "TABLE"))
                 {
                     tables.Add(sTable);
                 }
@@ -110,7 +112,7 @@ public class ExcelDb
         }
 
 
-        if (sTable == null)
+        if (sTable == null || sTable.Length == 0)
         {
             throw new Exception("Unable to automatically determine Excel Worksheet names");
         }
@@ -118,7 +120,7 @@ public class ExcelDb
         OleDbCommand command = null;
 
         // Worksheet names are bracketed because of the "$"; database table names have the "$"
-        // trimmed and are used unbracketed.
+        // trimmed and are bracketed too, for names with spaces or reserved words.
         if (pfilename.ToLower().EndsWith(".xls") ||
             (pfilename.ToLower().EndsWith(".xlsx")))
         {
@@ -127,7 +129,7 @@ public class ExcelDb
         else
         {
             sTable[0] = sTable[0].TrimEnd("$".ToCharArray());
-            command = new OleDbCommand("SELECT * FROM " + sTable[0]);
+            command = new OleDbCommand("SELECT * FROM [" + sTable[0] + "]");
         }
 
         command.Connection = ExcelConnection;

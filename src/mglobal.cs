@@ -215,20 +215,19 @@ public class mglobal
         }
     }
     /// <summary>
-    /// Returns the chosen paths as an array. It is empty when the dialog is cancelled.
+    /// Returns the chosen path as a one-item array. It is empty when the dialog is cancelled.
     /// </summary>
     public string[] SaveFileEx(string intDir, string sfilter, string sext, string sTitle)
     {
         if (intDir.Trim().Length == 0)
             intDir = Application.StartupPath;
         {
-            var withBlock = new OpenFileDialog();
+            var withBlock = new SaveFileDialog();
             withBlock.DefaultExt = sext;
             withBlock.FilterIndex = 1;
             withBlock.Filter = sfilter;
             withBlock.InitialDirectory = intDir;
             withBlock.Title = sTitle;
-            withBlock.Multiselect = true;
             withBlock.ShowDialog();
             return withBlock.FileNames;
         }
@@ -291,7 +290,10 @@ public class mglobal
         }
         else if ((!string.IsNullOrEmpty(sDest)) && (sSource != null) && (sDest != null) && (sSource.ToLower() == sDest.ToLower()))
         {
-            this.RaiseError("Source/Input file cannot match the Output/Save file.");
+            if (showMessage == true)
+            {
+                this.RaiseError("Source/Input file cannot match the Output/Save file.");
+            }
             return false;
         }
         return true;
@@ -363,7 +365,7 @@ public class mglobal
         char[] c = new char[1024];
 
         {
-            var withBlock = new FileStream(sSource, FileMode.Open);
+            var withBlock = new FileStream(sSource, FileMode.Open, FileAccess.Read);
             var tR = new StreamReader(withBlock, System.Text.Encoding.GetEncoding(1252));
             // A file shorter than five characters leaves '\0' in the unread slots. That is not a
             // digit, so the check below returns false rather than reading past the data.
@@ -560,7 +562,7 @@ public class mglobal
                 }
             }
 
-            cCtr.Font = new System.Drawing.Font(ctr.Font.Name, ctr.Font.Size, cCtr.Font.Style);
+            cCtr.Font = new System.Drawing.Font(ctr.Font.FontFamily, ctr.Font.Size, cCtr.Font.Style);
             if (bTheme != "0" && cglobal.Theme_Settings.global != null)
             {
                 if (cglobal.Theme_Settings.global.ContainsKey("font_color"))
@@ -575,20 +577,22 @@ public class mglobal
 
             if (cCtr.GetType() == typeof(Label) || cCtr.GetType() == typeof(LinkLabel))
             {
-                System.Drawing.SizeF sz = cCtr.CreateGraphics().MeasureString(cCtr.Text, cCtr.Font);
+                System.Drawing.SizeF sz;
+                using (System.Drawing.Graphics g = cCtr.CreateGraphics())
+                    sz = g.MeasureString(cCtr.Text, cCtr.Font);
                 // Line height is the measured height plus a quarter, with 3px added for each row.
                 // For example, a measured height of 16 gives fh = 20 and 23px per row.
                 float fh = sz.Height + (float)(sz.Height * 0.25);
                 System.Single fw = sz.Width;
                 System.Int32 cw = cCtr.Width;
                 int rw = 1;
-                // Rows needed when the text is wider than the label. Math.Round uses banker's
-                // rounding: a width of 250 on a 100px label gives Round(2.5) = 2, and the 50px
-                // remainder adds one, giving 3 rows and a height of 69. A width of 200 gives 2
-                // rows with no remainder.
+                // Rows needed when the text is wider than the label: the whole widths, plus one
+                // for any remainder. A width of 260 on a 100px label gives Floor(2.6) = 2, and the
+                // 60px remainder adds one, giving 3 rows and a height of 69. A width of 200 gives
+                // 2 rows with no remainder.
                 if ((sz.Width - cCtr.Width) > 0)
                 {
-                    rw = Convert.ToInt32(Math.Round(sz.Width/cCtr.Width));
+                    rw = Convert.ToInt32(Math.Floor(sz.Width/cCtr.Width));
                     int remainder = (int)sz.Width % cCtr.Width;
                     if (remainder > 0)
                     { rw = rw + 1; }
@@ -601,7 +605,7 @@ public class mglobal
                     {
                         // A "links" override table can give separate link, visited-link and
                         // behaviour values. Any key it lacks falls back to the global theme entry,
-                        // which must then exist for the lookup and cast to succeed.
+                        // where the theme has one.
                         if (cglobal.Theme_Settings.overrides != null && cglobal.Theme_Settings.overrides.ContainsKey("links"))
                         {
                             if (cglobal.Theme_Settings.overrides.ContainsKey("links"))
@@ -610,14 +614,14 @@ public class mglobal
                                 if (t.ContainsKey("font_color")){
                                     ((LinkLabel)cCtr).LinkColor = System.Drawing.ColorTranslator.FromHtml(t["font_color"].ToString());
                                 }
-                                else{
+                                else if (cglobal.Theme_Settings.global != null && cglobal.Theme_Settings.global.ContainsKey("font_color")){
                                     ((LinkLabel)cCtr).LinkColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["font_color"].ToString());
                                 }
 
                                 if (t.ContainsKey("visited_font_color")){
                                     ((LinkLabel)cCtr).VisitedLinkColor = System.Drawing.ColorTranslator.FromHtml(t["visited_font_color"].ToString());
                                 }
-                                else{
+                                else if (cglobal.Theme_Settings.global != null && cglobal.Theme_Settings.global.ContainsKey("font_color")){
                                     ((LinkLabel)cCtr).VisitedLinkColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["font_color"].ToString());
                                 }
 
@@ -625,24 +629,25 @@ public class mglobal
                                 {
                                     ((LinkLabel)cCtr).LinkBehavior = (LinkBehavior)t["behavior"];
                                 }
-                                else
+                                else if (cglobal.Theme_Settings.global != null && cglobal.Theme_Settings.global.ContainsKey("behavior"))
                                 {
                                     ((LinkLabel)cCtr).LinkBehavior = (LinkBehavior)cglobal.Theme_Settings.global["behavior"];
                                 }
                             }
                         }
-                        else
+                        else if (cglobal.Theme_Settings.global != null && cglobal.Theme_Settings.global.ContainsKey("font_color"))
                         {
                             ((LinkLabel)cCtr).LinkColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["font_color"].ToString());
                             ((LinkLabel)cCtr).VisitedLinkColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["font_color"].ToString());
                         }
                     }
-                    else
+                    else if (cglobal.Theme_Settings.global != null)
                     {
-                        // Plain labels take the global theme colours directly, without a
-                        // ContainsKey check, so both keys must be present whenever a theme is on.
-                        cCtr.ForeColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["font_color"].ToString());
-                        cCtr.BackColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["background_color"].ToString());
+                        // Plain labels take the global theme colours directly, each one the theme has.
+                        if (cglobal.Theme_Settings.global.ContainsKey("font_color"))
+                            cCtr.ForeColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["font_color"].ToString());
+                        if (cglobal.Theme_Settings.global.ContainsKey("background_color"))
+                            cCtr.BackColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["background_color"].ToString());
                     }
 
                 }
@@ -657,7 +662,7 @@ public class mglobal
                     {
                         cCtr.ForeColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.marceditor["font_color"].ToString());
                     }
-                    else
+                    else if (cglobal.Theme_Settings.global != null && cglobal.Theme_Settings.global.ContainsKey("font_color"))
                     {
                         cCtr.ForeColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["font_color"].ToString());
                     }
@@ -666,7 +671,7 @@ public class mglobal
                     {
                         cCtr.BackColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.marceditor["background_color"].ToString());
                     }
-                    else
+                    else if (cglobal.Theme_Settings.global != null && cglobal.Theme_Settings.global.ContainsKey("background_color"))
                     {
                         cCtr.BackColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["background_color"].ToString());
                     }
@@ -734,7 +739,7 @@ public class mglobal
             {
                 if (cCtr.GetType() != typeof(RichTextBox))
                 {
-                    if (bTheme != "0" && cglobal.Theme_Settings.global.Contains("group_color"))
+                    if (bTheme != "0" && cglobal.Theme_Settings.global != null && cglobal.Theme_Settings.global.Contains("group_color"))
                     {
                         cCtr.BackColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["group_color"].ToString());
                     }
@@ -822,7 +827,9 @@ public class mglobal
         {
             font_size_float = 9;
             // When the size setting cannot be parsed, the method returns here without applying any
-            // font or theme.
+            // font or theme, after giving back the scaling and AutoSize it switched above.
+            fm.AutoScaleMode = AutoScaleMode.Dpi;
+            fm.AutoSize = resize;
             return;
         }
 
@@ -898,7 +905,9 @@ public class mglobal
             {
                 // Measures the menu strip's own Text with the form font to set its height, using
                 // the same 1.25 factor plus 3px.
-                System.Drawing.SizeF sz = fm.CreateGraphics().MeasureString(cCtr.Text, f3);
+                System.Drawing.SizeF sz;
+                using (System.Drawing.Graphics g = fm.CreateGraphics())
+                    sz = g.MeasureString(cCtr.Text, f3);
                 float fh = sz.Height + (float)(sz.Height * 0.25);
                 float fw = sz.Width - cCtr.Width;
                 cCtr.Height = (int)fh + 3;
@@ -912,7 +921,9 @@ public class mglobal
             }
             else if (cCtr.GetType() == typeof(Label) || cCtr.GetType() == typeof(LinkLabel))
             {
-                System.Drawing.SizeF sz = cCtr.CreateGraphics().MeasureString(cCtr.Text, cCtr.Font);
+                System.Drawing.SizeF sz;
+                using (System.Drawing.Graphics g = cCtr.CreateGraphics())
+                    sz = g.MeasureString(cCtr.Text, cCtr.Font);
                 float fh = sz.Height + (float)(sz.Height * 0.25);
                 System.Single fw = sz.Width;
                 System.Int32 cw = cCtr.Width;
@@ -922,7 +933,7 @@ public class mglobal
                 {
                     try
                     {
-                        rw = Convert.ToInt32(Math.Round(sz.Width/cCtr.Width));
+                        rw = Convert.ToInt32(Math.Floor(sz.Width/cCtr.Width));
                         int remainder = (int)sz.Width % cCtr.Width;
                         if (remainder > 0)
                         { rw = rw + 1; }
@@ -947,7 +958,7 @@ public class mglobal
                                     {
                                         ((LinkLabel)cCtr).LinkColor = System.Drawing.ColorTranslator.FromHtml(t["font_color"].ToString());
                                     }
-                                    else
+                                    else if (cglobal.Theme_Settings.global != null && cglobal.Theme_Settings.global.ContainsKey("font_color"))
                                     {
                                         ((LinkLabel)cCtr).LinkColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["font_color"].ToString());
                                     }
@@ -956,7 +967,7 @@ public class mglobal
                                     {
                                         ((LinkLabel)cCtr).VisitedLinkColor = System.Drawing.ColorTranslator.FromHtml(t["visited_font_color"].ToString());
                                     }
-                                    else
+                                    else if (cglobal.Theme_Settings.global != null && cglobal.Theme_Settings.global.ContainsKey("font_color"))
                                     {
                                         ((LinkLabel)cCtr).VisitedLinkColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["font_color"].ToString());
                                     }
@@ -965,23 +976,25 @@ public class mglobal
                                     {
                                         ((LinkLabel)cCtr).LinkBehavior = (LinkBehavior)t["behavior"];
                                     }
-                                    else
+                                    else if (cglobal.Theme_Settings.global != null && cglobal.Theme_Settings.global.ContainsKey("behavior"))
                                     {
                                         ((LinkLabel)cCtr).LinkBehavior = (LinkBehavior)cglobal.Theme_Settings.global["behavior"];
                                     }
                                 }
                             }
-                            else
+                            else if (cglobal.Theme_Settings.global != null && cglobal.Theme_Settings.global.ContainsKey("font_color"))
                             {
                                 ((LinkLabel)cCtr).LinkColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["font_color"].ToString());
                                 ((LinkLabel)cCtr).VisitedLinkColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["font_color"].ToString());
                             }
                         }
                     }
-                    else
+                    else if (cglobal.Theme_Settings.global != null)
                     {
-                        cCtr.ForeColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["font_color"].ToString());
-                        cCtr.BackColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["background_color"].ToString());
+                        if (cglobal.Theme_Settings.global.ContainsKey("font_color"))
+                            cCtr.ForeColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["font_color"].ToString());
+                        if (cglobal.Theme_Settings.global.ContainsKey("background_color"))
+                            cCtr.BackColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["background_color"].ToString());
                     }
                 }
             }
@@ -1012,7 +1025,7 @@ public class mglobal
                         {
                             cCtr.ForeColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.marceditor["font_color"].ToString());
                         }
-                        else
+                        else if (cglobal.Theme_Settings.global != null && cglobal.Theme_Settings.global.ContainsKey("font_color"))
                         {
                             cCtr.ForeColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["font_color"].ToString());
                         }
@@ -1020,7 +1033,7 @@ public class mglobal
                         {
                             cCtr.BackColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.marceditor["background_color"].ToString());
                         }
-                        else
+                        else if (cglobal.Theme_Settings.global != null && cglobal.Theme_Settings.global.ContainsKey("background_color"))
                         {
                             cCtr.BackColor = System.Drawing.ColorTranslator.FromHtml(cglobal.Theme_Settings.global["background_color"].ToString());
                         }
@@ -1055,7 +1068,7 @@ public class mglobal
                     }
                     // Only controls in this last branch get the form font directly. Labels keep
                     // the font they already had before measuring.
-                    cCtr.Font = new System.Drawing.Font(fm.Font.Name, fm.Font.Size, cCtr.Font.Style);
+                    cCtr.Font = new System.Drawing.Font(fm.Font.FontFamily, fm.Font.Size, cCtr.Font.Style);
                 }
             }
 
@@ -1179,11 +1192,11 @@ public class mglobal
         }
         
 
-        // When a menu is given, f2 is rebuilt from sFontName, so a family found only in the
-        // private collection is not what ends up applied here. A null menu leaves nothing changed.
+        // When a menu is given, f2 is rebuilt from its own family, so a family found only in the
+        // private collection is kept. A null menu leaves nothing changed.
         if (objMenu != null)
         {
-            f2 = new System.Drawing.Font(sFontName, (float)objMenu.Font.Size, objMenu.Font.Style, objMenu.Font.Unit);
+            f2 = new System.Drawing.Font(f2.FontFamily, (float)objMenu.Font.Size, objMenu.Font.Style, objMenu.Font.Unit);
             objMenu.Font = f2;
         }
     }

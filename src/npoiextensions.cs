@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using NPOI.SS.UserModel;
 
 public static class NpoiExtensions
@@ -10,7 +11,9 @@ public static class NpoiExtensions
     {
         if (cell != null)
         {
-            switch (cell.CellType)
+            // With an evaluator a formula cell is computed in place of its type: the result is
+            // cached beside the formula, which stays, and formatted by its own type.
+            switch (eval != null && cell.CellType == CellType.Formula ? eval.EvaluateFormulaCell(cell) : cell.CellType)
             {
                 case CellType.String:
                     try
@@ -26,8 +29,9 @@ public static class NpoiExtensions
                     {
                         DateTime date = cell.DateCellValue.Value;
                         ICellStyle cellStyle = cell.CellStyle;
-                        // Excel uses lowercase m for month whereas .Net uses uppercase
-                        string format = cellStyle.GetDataFormatString().Replace('m', 'M');
+                        // Excel uses lowercase m for month whereas .Net uses uppercase; an m right after
+                        // an h or right before an s stands for minutes and stays lowercase.
+                        string format = Regex.Replace(cellStyle.GetDataFormatString(), "(?<![hm][^a-zA-Z]*)(?>m+)(?![^a-zA-Z]*s)", x => x.Value.ToUpper());
                         return date.ToString(format);
                     }
                     else
@@ -35,12 +39,8 @@ public static class NpoiExtensions
                 case CellType.Boolean:
                     return (cell.BooleanCellValue ? "TRUE" : "FALSE");
                 case CellType.Formula:
-                    // With an evaluator the formula is computed and the result cell formatted;
-                    // without one the formula text itself is returned.
-                    if (eval != null)
-                        return GetFormattedCellValue(eval.EvaluateInCell(cell));
-                    else
-                        return cell.CellFormula;
+                    // Reached only without an evaluator: the formula text itself is returned.
+                    return cell.CellFormula;
                 case CellType.Error:
                     return FormulaError.ForInt(cell.ErrorCellValue).String;
             }

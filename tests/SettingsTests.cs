@@ -100,6 +100,26 @@ public class SettingsTests
     }
 
     [Fact]
+    public void Theme_LackingGlobalColours_StillThemesMenusAndLabels()
+    {
+        Helpers.StartAsWindow();
+        string path = Path.Combine(Helpers.TempDir(), "theme.xml");
+        using (me_tabbed.frmMain m = new me_tabbed.frmMain())
+        {
+            File.WriteAllText(path, "<theme><overrides><menus><font_color>#FF0000</font_color></menus></overrides></theme>");
+            cglobal.LoadTheme(path);
+            new CustomProfessionalRenderer();
+            cglobal.mglobal.SizeLabels((Control)m, true);
+
+            File.WriteAllText(path, "<theme><global><font_color>#0000FF</font_color></global></theme>");
+            cglobal.LoadTheme(path);
+            cglobal.mglobal.SizeLabels((Control)m, true);
+            Assert.Equal(System.Drawing.Color.FromArgb(0, 0, 255).ToArgb(), Helpers.Get<Label>(m, "label1").ForeColor.ToArgb());
+        }
+        cglobal.LoadTheme(Path.Combine(Path.GetDirectoryName(path), "missing.xml"));
+    }
+
+    [Fact]
     public void DisplayMessage_ShowsInnerException()
     {
         Exception ex = new InvalidOperationException("outer fault", new IOException("inner fault"));

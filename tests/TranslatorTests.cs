@@ -44,21 +44,27 @@ public class TranslatorTests
             "<mapping field=\"2\" tag=\"245\" indicators=\"10\" subfield=\"c\" /></mappings></appsettings>");
         string dest = Path.Combine(dir, "books.mrk");
         string exe = typeof(frmMain).Assembly.Location;
-
-        ProcessStartInfo start = new ProcessStartInfo("mono",
-            "\"" + exe + "\" -s \"" + src + "\" -d \"" + dest + "\" -p \"" + tpl + "\" -D tab -E utf8");
-        start.UseShellExecute = false;
-        start.RedirectStandardOutput = true;
-        string output;
-        using (Process p = Process.Start(start))
+        Func<string, string> run = to =>
         {
-            output = p.StandardOutput.ReadToEnd();
-            p.WaitForExit();
-        }
+            ProcessStartInfo start = new ProcessStartInfo("mono",
+                "\"" + exe + "\" -s \"" + src + "\" -d \"" + to + "\" -p \"" + tpl + "\" -D tab -E utf8");
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            using (Process p = Process.Start(start))
+            {
+                string output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return output;
+            }
+        };
 
-        Assert.Contains("Process has completed.", output);
+        Assert.Contains("Process has completed.", run(dest));
         Assert.Equal(Record(Book, "=008  " + Today("yyMMdd") + Book008, "=245  10$aCafé bleu$cAn author"),
             File.ReadAllText(dest, Encoding.UTF8));
+
+        // A destination that is the source would be emptied: the run stops first.
+        Assert.Contains("Destination File not valid", run(src));
+        Assert.Equal("Café bleu\tAn author\n", File.ReadAllText(src));
     }
 
     [Fact]
@@ -154,7 +160,7 @@ public class TranslatorTests
     }
 
     [Fact]
-    public void Excel_FirstSheet_GivesTextNumberAndFormulaValue()
+    public void Excel_FirstSheet_GivesTextNumberFormulaValueAndDateTime()
     {
         string dir = Helpers.TempDir();
         string xlsx = Path.Combine(dir, "books.xlsx");
@@ -163,10 +169,17 @@ public class TranslatorTests
         row.CreateCell(0).SetCellValue("Excel title");
         row.CreateCell(1).SetCellValue(42);
         row.CreateCell(2).SetCellFormula("B1*2");
+        ICell when = row.CreateCell(3);
+        when.SetCellValue(new DateTime(2026, 12, 14, 9, 5, 0));
+        when.CellStyle = book.CreateCellStyle();
+        when.CellStyle.DataFormat = book.CreateDataFormat().GetFormat("yyyy-mm-dd h:mm");
         using (FileStream fs = File.Create(xlsx))
         {
             book.Write(fs);
         }
+        // Reading a formula's value keeps the formula in the workbook.
+        Assert.Equal("84", row.GetCell(2).GetFormattedCellValue(book.GetCreationHelper().CreateFormulaEvaluator()));
+        Assert.Equal("B1*2", row.GetCell(2).CellFormula);
 
         mglobal.gEncoding = Encoding.UTF8;
         frmMain m = new frmMain();
@@ -175,10 +188,11 @@ public class TranslatorTests
         m.dgv_Mappings.Rows.Add("1", "245", "00", "a");
         m.dgv_Mappings.Rows.Add("2", "300", "", "a");
         m.dgv_Mappings.Rows.Add("3", "500", "", "a");
+        m.dgv_Mappings.Rows.Add("4", "518", "", "a");
         m.ProcessFile();
 
-        Assert.Equal(Record(Book, "=008  " + Today("yyMMdd") + Book008, "=245  00$aExcel title", "=300  \\\\$a42", "=500  \\\\$a84"),
-            File.ReadAllText(m.gDest));
+        Assert.Equal(Record(Book, "=008  " + Today("yyMMdd") + Book008, "=245  00$aExcel title", "=300  \\\\$a42", "=500  \\\\$a84",
+            "=518  \\\\$a2026-12-14 9:05"), File.ReadAllText(m.gDest));
     }
 
     [Fact]

@@ -82,9 +82,9 @@ namespace me_tabbed
                 for (int i = 0; i < args.Length; i++)
                 {
                     // Options that take a value read args[i + 1] and then skip it. If such an
-                    // option comes last, this throws IndexOutOfRangeException. Unknown arguments
-                    // are ignored.
-                    switch (args[i])
+                    // option comes last, with no value, the help text is shown instead. Unknown
+                    // arguments are ignored.
+                    switch (i + 1 == args.Length && Array.IndexOf(new[] { "-s", "-d", "-p", "-q", "-D", "-E", "-e" }, args[i]) >= 0 ? "-h" : args[i])
                     {
                         case "-h":
                         case "-help":
@@ -123,11 +123,17 @@ namespace me_tabbed
 
                 }
 
-                // Only the source and settings files are checked. The destination path is not
-                // checked here.
+                // The source and settings files must exist; the destination must be given and must
+                // not be the source, which writing it would empty.
                 if ((!(File.Exists(m.gSource))))
                 {
                     WriteLine("Source File not valid...stopping");
+                    return;
+                }
+
+                if (!(new mglobal().ValidateInput(m.gSource, m.gDest, false)))
+                {
+                    WriteLine("Destination File not valid...stopping");
                     return;
                 }
 
