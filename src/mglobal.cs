@@ -35,7 +35,7 @@ public class mglobal
     }
     public const string CONFIG_FOLDER_NAME = "configs";
 
-    public System.CodeDom.Compiler.TempFileCollection fso;
+    public System.CodeDom.Compiler.TempFileCollection tempFiles;
 
     /// <summary>
     /// The path separator is read once so path builders can append it. gEncoding starts as null.
@@ -51,7 +51,7 @@ public class mglobal
     /// </summary>
     public mglobal()
     {
-        fso = new System.CodeDom.Compiler.TempFileCollection();
+        tempFiles = new System.CodeDom.Compiler.TempFileCollection();
     }
     /// <summary>
     /// Fills the list with "LDR" followed by the tags 001 to 999, each zero-padded to three digits,
@@ -170,23 +170,23 @@ public class mglobal
         if (intDir.Trim().Length == 0)
             intDir = Application.StartupPath;
         {
-            var withBlock = new OpenFileDialog();
-            withBlock.CheckFileExists = bCheckFileExists;
-            withBlock.DefaultExt = sext;
-            withBlock.FilterIndex = 1;
-            withBlock.Filter = sfilter;
-            withBlock.InitialDirectory = intDir;
-            withBlock.Title = sTitle;
-            withBlock.Multiselect = bMultiSelect;
+            var dialog = new OpenFileDialog();
+            dialog.CheckFileExists = bCheckFileExists;
+            dialog.DefaultExt = sext;
+            dialog.FilterIndex = 1;
+            dialog.Filter = sfilter;
+            dialog.InitialDirectory = intDir;
+            dialog.Title = sTitle;
+            dialog.Multiselect = bMultiSelect;
             // The dialog result is not checked. On cancel, FileName is empty, and in multi-select
             // mode the joined string is empty.
-            withBlock.ShowDialog();
+            dialog.ShowDialog();
             if (!bMultiSelect)
-                return withBlock.FileName;
+                return dialog.FileName;
             string ret = "";
             // Multiple selections are returned as one string joined with '|', with the trailing
             // bar removed. For example, "a.mrc|b.mrc".
-            foreach (string s in withBlock.FileNames)
+            foreach (string s in dialog.FileNames)
             {
                 ret = ret + s + "|";
             }
@@ -204,14 +204,14 @@ public class mglobal
         if (intDir.Trim().Length == 0)
             intDir = Application.StartupPath;
         {
-            var withBlock = new SaveFileDialog();
-            withBlock.DefaultExt = sext;
-            withBlock.FilterIndex = 1;
-            withBlock.Filter = sfilter;
-            withBlock.InitialDirectory = intDir;
-            withBlock.Title = sTitle;
-            withBlock.ShowDialog();
-            return withBlock.FileName;
+            var dialog = new SaveFileDialog();
+            dialog.DefaultExt = sext;
+            dialog.FilterIndex = 1;
+            dialog.Filter = sfilter;
+            dialog.InitialDirectory = intDir;
+            dialog.Title = sTitle;
+            dialog.ShowDialog();
+            return dialog.FileName;
         }
     }
     /// <summary>
@@ -222,14 +222,14 @@ public class mglobal
         if (intDir.Trim().Length == 0)
             intDir = Application.StartupPath;
         {
-            var withBlock = new SaveFileDialog();
-            withBlock.DefaultExt = sext;
-            withBlock.FilterIndex = 1;
-            withBlock.Filter = sfilter;
-            withBlock.InitialDirectory = intDir;
-            withBlock.Title = sTitle;
-            withBlock.ShowDialog();
-            return withBlock.FileNames;
+            var dialog = new SaveFileDialog();
+            dialog.DefaultExt = sext;
+            dialog.FilterIndex = 1;
+            dialog.Filter = sfilter;
+            dialog.InitialDirectory = intDir;
+            dialog.Title = sTitle;
+            dialog.ShowDialog();
+            return dialog.FileNames;
         }
     }
     public bool FindFile(string s)
@@ -240,9 +240,9 @@ public class mglobal
     /// GetTempFileName creates a zero-byte file and returns its path through the ref argument. The
     /// result is always 1.
     /// </summary>
-    public int GenerateTempFile(ref string STR_TMPFILE)
+    public int GenerateTempFile(ref string sTempFile)
     {
-        STR_TMPFILE = System.IO.Path.GetTempFileName();
+        sTempFile = System.IO.Path.GetTempFileName();
         return 1;
     }
     /// <summary>
@@ -365,13 +365,13 @@ public class mglobal
         char[] c = new char[1024];
 
         {
-            var withBlock = new FileStream(sSource, FileMode.Open, FileAccess.Read);
-            var tR = new StreamReader(withBlock, System.Text.Encoding.GetEncoding(1252));
+            var stream = new FileStream(sSource, FileMode.Open, FileAccess.Read);
+            var tR = new StreamReader(stream, System.Text.Encoding.GetEncoding(1252));
             // A file shorter than five characters leaves '\0' in the unread slots. That is not a
             // digit, so the check below returns false rather than reading past the data.
             tR.Read(c, 0, 1024);
             tR.Close();
-            withBlock.Close();
+            stream.Close();
         }
 
         // Only positions 0 to 4 are checked. A file such as "12345abc" passes, and a .mrk text
@@ -1007,10 +1007,10 @@ public class mglobal
                         // Integer arithmetic: a PreferredHeight of 200 with 50 items gives 200 /
                         // 50 * 6 = 24. An empty list divides by zero, and the catch leaves its
                         // height unchanged. The height only ever grows here.
-                        int PProposedHeight = ((ListBox)cCtr).PreferredHeight / ((ListBox)cCtr).Items.Count * 6;
-                        if (PProposedHeight > cCtr.Height)
+                        int proposedHeight = ((ListBox)cCtr).PreferredHeight / ((ListBox)cCtr).Items.Count * 6;
+                        if (proposedHeight > cCtr.Height)
                         {
-                            cCtr.Height = PProposedHeight;
+                            cCtr.Height = proposedHeight;
                         }
                     }
                     catch (Exception ex)

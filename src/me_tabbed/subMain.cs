@@ -19,7 +19,7 @@ namespace me_tabbed
         [DllImport("kernel32.dll")]
         static extern bool AttachConsole(int dwProcessId);
 
-        // Main for when a commandline is given.  This works and allows deveolpers
+        // Main for when a commandline is given.  This works and allows developers
         // to route the output to a txt or other file instead of the console screen.
         [STAThread]
         static void Main(string[] args)
@@ -29,7 +29,7 @@ namespace me_tabbed
             // dialog.
             Application.ThreadException += new ThreadExceptionEventHandler(Application_ThreadException);
 
-            string sPStr = "";
+            string sParametersFile = "";
             string sEnc = "";
 
             // With no arguments the window starts. With any arguments it runs as a headless batch.
@@ -102,7 +102,7 @@ namespace me_tabbed
                             i = (i + 1);
                             break;
                         case "-p":
-                            sPStr = args[i + 1].Replace("\"", "");
+                            sParametersFile = args[i + 1].Replace("\"", "");
                             i = (i + 1);
                             break;
                         case "-q":
@@ -137,7 +137,7 @@ namespace me_tabbed
                     return;
                 }
 
-                if ((!(File.Exists(sPStr))))
+                if ((!(File.Exists(sParametersFile))))
                 {
                     WriteLine("Parameters File not valid...stopping");
                     return;
@@ -156,7 +156,7 @@ namespace me_tabbed
 
                 // The settings file must be loaded before ProcessFile, which relies on the
                 // template.
-                m.LoadTemplate(sPStr);
+                m.LoadTemplate(sParametersFile);
                 m.ProcessFile();
 
                 if (IsWindows())
@@ -190,25 +190,25 @@ namespace me_tabbed
         /// </summary>
         private static bool IsWindows()
         {
-            string monoCheck;
+            string runtimeName;
             Type t = typeof(object).GetType();
-            monoCheck = t.FullName;
-            switch (monoCheck)
+            runtimeName = t.FullName;
+            switch (runtimeName)
             {
                 case "System.RuntimeType":
-                    monoCheck = "Microsoft .NET Framework";
+                    runtimeName = "Microsoft .NET Framework";
                     break;
                 case "System.MonoType":
-                    monoCheck = "Mono";
+                    runtimeName = "Mono";
                     break;
                 case "System.Reflection.ClrType":
-                    monoCheck = "DotGNU Portable.NET";
+                    runtimeName = "DotGNU Portable.NET";
                     break;
                 default:
-                    monoCheck = "Unknown (" + monoCheck + ")";
+                    runtimeName = "Unknown (" + runtimeName + ")";
                     break;
             }
-            if (monoCheck == "Microsoft .NET Framework")
+            if (runtimeName == "Microsoft .NET Framework")
             {
                 return true;
             }
