@@ -19,7 +19,7 @@ class CustomProfessionalRenderer : ToolStripSystemRenderer
     /// </summary>
     private Color Lighten(Color inColor, double inAmount)
     {
-        return Color.FromArgb((int)inColor.A,
+        return Color.FromArgb(inColor.A,
           (int)Math.Min(255, inColor.R + 255 * inAmount),
           (int)Math.Min(255, inColor.G + 255 * inAmount),
           (int)Math.Min(255, inColor.B + 255 * inAmount));

@@ -226,7 +226,7 @@ public class cglobal
         }
     }
 
-    //Definte global objects
+    //Define global objects
     private static frmMain pfrmMain;
     private static string planguage;
     private static string plang_path;

@@ -583,8 +583,6 @@ public class mglobal
                 // Line height is the measured height plus a quarter, with 3px added for each row.
                 // For example, a measured height of 16 gives fh = 20 and 23px per row.
                 float fh = sz.Height + (float)(sz.Height * 0.25);
-                System.Single fw = sz.Width;
-                System.Int32 cw = cCtr.Width;
                 int rw = 1;
                 // Rows needed when the text is wider than the label: the whole widths, plus one
                 // for any remainder. A width of 260 on a 100px label gives Floor(2.6) = 2, and the
@@ -925,8 +923,6 @@ public class mglobal
                 using (System.Drawing.Graphics g = cCtr.CreateGraphics())
                     sz = g.MeasureString(cCtr.Text, cCtr.Font);
                 float fh = sz.Height + (float)(sz.Height * 0.25);
-                System.Single fw = sz.Width;
-                System.Int32 cw = cCtr.Width;
 
                 int rw = 1;
                 if ((sz.Width - cCtr.Width) > 0)
@@ -1196,7 +1192,7 @@ public class mglobal
         // private collection is kept. A null menu leaves nothing changed.
         if (objMenu != null)
         {
-            f2 = new System.Drawing.Font(f2.FontFamily, (float)objMenu.Font.Size, objMenu.Font.Style, objMenu.Font.Unit);
+            f2 = new System.Drawing.Font(f2.FontFamily, objMenu.Font.Size, objMenu.Font.Style, objMenu.Font.Unit);
             objMenu.Font = f2;
         }
     }
